@@ -101,17 +101,17 @@ namespace AuroraPLC
         public IConnConfig _connConfig;
         #region PLC의 Address를 Array로 저장할 리스트
 
-        public IList<(int PlcAddr, AddrCommentList)> BitInputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
-        public IList<(int PlcAddr, AddrCommentList)> BitOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> BitInputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> BitOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
 
-        public IList<(int PlcAddr, AddrCommentList)> MBitInputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
-        public IList<(int PlcAddr, AddrCommentList)> MBitOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> MBitInputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> MBitOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
 
-        public IList<(int PlcAddr, AddrCommentList)> WordInputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
-        public IList<(int PlcAddr, AddrCommentList)> WordOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> WordInputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> WordOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
 
-        public IList<(int PlcAddr, AddrCommentList)> DWordInputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
-        public IList<(int PlcAddr, AddrCommentList)> DWordOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> DWordInputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
+        public IList<(int PlcAddr, AddrCommentList Comment)> DWordOutputs { get; set; } = new List<(int PlcAddr, AddrCommentList Comment)>();
         #endregion
         public bool IsLogModePLCDetail { get; protected set; } = false;
         public bool IsConnected { get; protected set; } = false;

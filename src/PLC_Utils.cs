@@ -13,7 +13,7 @@ namespace AuroraPLC
 	public interface IPLCBase
 	{
 		(int rtn, bool value) ReadBit(int addrOffset, PLCBase.ePLCDevice device = PLCBase.ePLCDevice.B, bool isInput = true);
-		(int rtn, int value) ReadDWord(int addrOffset, PLCBase.ePLCDevice device = PLCBase.ePLCDevice.W, bool isInput = true);
+		(int retVal, int value) ReadDWord(int addrOffset, PLCBase.ePLCDevice device = PLCBase.ePLCDevice.W, bool isInput = true);
 
 		int WriteBit(int addrOffset, bool onOff, PLCBase.ePLCDevice device = PLCBase.ePLCDevice.B, bool isOutput = true);
 		int WriteWord(int addrOffset, short shData, PLCBase.ePLCDevice device = PLCBase.ePLCDevice.W, bool isOutput = true);

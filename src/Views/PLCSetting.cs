@@ -1,6 +1,3 @@
-using Aurora.Log;
-using AuroraDeviceCommon.PLCCore;
-using AuroraPLC.Utils;
 using System.Collections.Concurrent;
 using static AuroraDeviceCommon.Utils.Utils;
 using MessageBox = System.Windows.MessageBox;

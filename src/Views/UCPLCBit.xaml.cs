@@ -1,12 +1,5 @@
 using Aurora;
-using Aurora.Common;
-using Aurora.Log;
 using Aurora.View;
-using Aurora.ViewModel;
-using AuroraDeviceCommon.PLCCore;
-
-using AuroraPLC.Utils;
-using AuroraUIComponent.ResidentCommon;
 using PropertyTools.DataAnnotations;
 using System.Collections.Concurrent;
 using System.Windows;

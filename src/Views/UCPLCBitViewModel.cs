@@ -10,7 +10,6 @@ using System.Reactive.Linq;
 using Aurora;
 using Aurora.Api;
 using Aurora.View;
-using AuroraPLC.Views.UCPLCSettings.AddEditUI;
 using System.Reactive.Concurrency;
 using static AuroraPLC.PLCBase;
 

@@ -10,7 +10,6 @@ using Aurora;
 using Aurora.View;
 using Aurora.Api;
 using static Aurora.Api.Logger;
-using static Aurora.Api.Control.AuDevice;
 using static Aurora.Api.EventBaseMessage;
 
 namespace AuroraPLC.Views
