@@ -2185,9 +2185,9 @@ namespace AuroraPLC
             }
 
             //Write command는 Input에 할 수 없다.
+            int res;
             if (isOutput == true)
             {
-                int res;
                 if (device == ePLCDevice.D)
                     res = WriteWordBlock(DWordOutputBlock, addrOffset, wordSize, shArray);
                 else
@@ -2205,7 +2205,6 @@ namespace AuroraPLC
                     Log.E("Improper Write WordInput operation in real mode", nameof(WriteWordBlock));
                     return -15000;
                 }
-                int res;
                 if (device == ePLCDevice.D)
                     res = WriteWordBlock(DWordInputBlock, addrOffset, wordSize, shArray);
                 else
@@ -2216,7 +2215,7 @@ namespace AuroraPLC
                     return res;
                 }
             }
-            return (int)MMIError.ErrNone;
+            return res;
         }
         #endregion
 
@@ -2338,9 +2337,9 @@ namespace AuroraPLC
             }
 
             //Write command는 Input에 할 수 없다.
+            int res;
             if (isOutput == true)
             {
-                int res;
                 if (device == ePLCDevice.M)
                     res = WriteBitBlock(MBitOutputBlock, addrOffset, bitSize, bArray);
                 else
@@ -2358,7 +2357,6 @@ namespace AuroraPLC
                     Log.E("Improper Write BitInput block operation in real mode", nameof(WriteBitBlock));
                     return -15000;
                 }
-                int res;
                 if (device == ePLCDevice.M)
                     res = WriteBitBlock(MBitInputBlock, addrOffset, bitSize, bArray);
                 else
@@ -2369,7 +2367,7 @@ namespace AuroraPLC
                     return res;
                 }
             }
-            return (int)MMIError.ErrNone;
+            return res;
         }
 
         public int WriteBitBlock(int addrOffset, int bitSize, ushort ushData, ePLCDevice device = ePLCDevice.B, bool isOutput = true)
