@@ -62,7 +62,10 @@ namespace AuroraPLC.Tests
         public virtual void Dispose()
         {
             foreach (var plc in _devices)
+            {
+                plc.StopPLCMotionThread();
                 if (plc.IsActivated) plc.Deactivate();
+            }
             foreach (var file in _replacedFiles)
                 File.WriteAllBytes(file.Key, file.Value);
         }
