@@ -43,14 +43,11 @@ namespace AuroraPLC.Views
                 if(!string.IsNullOrEmpty(this.FilterInputDescription) && this.FilterInputDescription.Split('|').Any(x=>x.Length > 0))
                 {
                     DigitalInputsTest.Clear();
-                    // Tokens are matched one after another without removing duplicates. A bit
-                    // whose description contains two tokens, such as "pump|motor" against "pump
-                    // motor", is added twice.
                     this.FilterInputDescription.Split('|').Where(token => !string.IsNullOrEmpty(token)).ToList().ForEach(filterDesc =>
                     {
                         // Matching ignores case. A null Description throws here, and the trim in
                         // LoadBitFromConfig keeps a null comment null.
-                        DigitalInputs.Where(x => x.Description.ToLower().Contains(filterDesc.ToLower())).ToList().ForEach(z => DigitalInputsTest.Add(z));
+                        DigitalInputs.Where(x => !DigitalInputsTest.Contains(x) && x.Description.ToLower().Contains(filterDesc.ToLower())).ToList().ForEach(z => DigitalInputsTest.Add(z));
                     });
                     return DigitalInputsTest;
                 }
@@ -86,7 +83,7 @@ namespace AuroraPLC.Views
                     DigitalOutputsTest.Clear();
                     this.FilterOutputDescription.Split('|').Where(token => !string.IsNullOrEmpty(token)).ToList().ForEach(filterDesc =>
                     {
-                        DigitalOutputs.Where(x => x.Description.ToLower().Contains(filterDesc.ToLower())).ToList().ForEach(z => DigitalOutputsTest.Add(z));
+                        DigitalOutputs.Where(x => !DigitalOutputsTest.Contains(x) && x.Description.ToLower().Contains(filterDesc.ToLower())).ToList().ForEach(z => DigitalOutputsTest.Add(z));
                     });
                     return DigitalOutputsTest;
                 }
