@@ -40,7 +40,7 @@ public static class Program
 
         plc.WriteBit(0, true, PLCBase.ePLCDevice.B);
         plc.WriteWord(0, 1234, PLCBase.ePLCDevice.W);
-        plc.WaitAtLeastOneCycle(1000, out _);
+        plc.WaitWriteBitUpdateUntil(1, 1000, out _);
 
         Console.WriteLine($"{plc.NetworkType}{(isSimul ? " (simulation)" : "")}");
         Console.WriteLine($"PLC holds: B0100 = {SimulatedPlc.GetBit('B', 0x0100)}, W0100 = {SimulatedPlc.GetWord('W', 0x0100)}");
