@@ -46,9 +46,11 @@ namespace AuroraPLC.Tests
             Assert.True(plc.WaitAtLeastOneCycle(2000, out _));
         }
 
+        private static string MapFilePath(string name) => Path.Combine("External", "PLC", $"PLC_DeviceMap_{name}.csv");
+
         protected void ReplaceMapFile(string name, params string[] lines)
         {
-            string path = Path.Combine("External", "PLC", $"PLC_DeviceMap_{name}.csv");
+            string path = MapFilePath(name);
             if (!_replacedFiles.ContainsKey(path)) _replacedFiles[path] = File.ReadAllBytes(path);
             File.WriteAllLines(path, lines);
         }
@@ -56,7 +58,7 @@ namespace AuroraPLC.Tests
         protected void RemoveMapFile(string name)
         {
             ReplaceMapFile(name);
-            File.Delete(Path.Combine("External", "PLC", $"PLC_DeviceMap_{name}.csv"));
+            File.Delete(MapFilePath(name));
         }
 
         public virtual void Dispose()
