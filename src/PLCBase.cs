@@ -3334,7 +3334,7 @@ namespace AuroraPLC
             {
                 // The wait is for a full cycle after the latched one, so the values pass through a
                 // complete word-output stage.
-                if (PLCUpdatorInfo.NumberOfUpdateCycle > latchedUpdateCycle)
+                if (PLCUpdatorInfo.NumberOfUpdateCycle > latchedUpdateCycle + 1)
                 {
                     elapsedMS = (int)oStopWatch.ElapsedMilliseconds;
                     oStopWatch.Stop();

@@ -147,7 +147,7 @@ namespace AuroraPLC.Tests
             Assert.True(plc.WaitWriteWordUpdate(afterReadBitInputs, cycle, out int elapsedMS));
             Assert.Equal(0, elapsedMS);
             Assert.True(plc.WaitWriteWordUpdate(afterWriteWordOutputs, cycle, out _));
-            Assert.True(plc.LatchForUpdateCycle > cycle);
+            Assert.True(plc.LatchForUpdateCycle > cycle + 1);
 
             ulong writeBits = plc.PLCUpdatorInfo.NumberOfWriteBit;
             Assert.True(plc.WaitWriteBitUpdateUntil(1, 1000, out _));
