@@ -496,12 +496,14 @@ namespace AuroraPLC
             if (targetPosType == TargetPosType.Absolute)
             {
                 var posLimit = GetPosLimit();
-                if (targetPos < posLimit.Min)
+                // With limiting off any target passes; a missing config still checks against 0..0.
+                var isPosLimited = _baseConfig?.IsPosLimited ?? true;
+                if (isPosLimited && targetPos < posLimit.Min)
                 {
                     MessageUtil.ShowErrorToast($"{DeviceId}: {ePLCErrCode.Motion_TargetPosNLimit}: Target/NLimit: {targetPos:F2}/{posLimit.Min:F2}", Log);
                     return 10200;
                 }
-                if (targetPos > posLimit.Max)
+                if (isPosLimited && targetPos > posLimit.Max)
                 {
                     MessageUtil.ShowErrorToast($"{DeviceId}: {ePLCErrCode.Motion_TargetPosPLimit}: Target/PLimit: {targetPos:F2}/{posLimit.Max:F2}", Log);
                     return 10201;

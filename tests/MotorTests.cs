@@ -128,6 +128,7 @@ namespace AuroraPLC.Tests
 
             axis.SetHWPosLimit(-2e9, 2e9);
             Assert.False(axis.IsTargetPosLimit());
+            Assert.Equal(0, axis.SetTargetPos(500));
             Assert.Equal(0, axis.GetPosLimit().Min);
             Assert.Equal(100, axis.GetPosLimit().Max);
         }
