@@ -440,6 +440,8 @@ namespace AuroraPLC
                 // After reconnect, B outputs are cleared before the forced update, so the PLC does
                 // not get output states from before the drop.
                 AllBitClear(PLCBase.ePLCDevice.B, true);
+                // The update steps send and read nothing while disconnected.
+                IsConnected = true;
                 // Session 의 이전 상태 Data Re-Inforce
                 ManualDataUpdate();
 
@@ -448,7 +450,6 @@ namespace AuroraPLC
 
                 Log.I("PLC Open success", nameof(ReconnectNetwork));
                 // connection completed.
-                IsConnected = true;
                 base.IsCommError = false;
             }
             return (int)MMIError.ErrNone;
