@@ -2157,6 +2157,11 @@ namespace AuroraPLC
             }
             else
             {
+                if (base.IsSimul == false)
+                {
+                    Log.E("Improper Write DWordInput operation in real mode", nameof(WriteDWord));
+                    return -15000;
+                }
                 int res;
                 if (device == ePLCDevice.D)
                     res = this.WriteWordBlock(DWordInputBlock, addrOffset, 2, shArray);
