@@ -387,10 +387,6 @@ namespace AuroraPLC.Views
             // After a restart, the same file names are used again.
             string filePath = string.Format($"{path}\\External\\PLC\\PLCNetRateData_{_fileIndex++}.csv");
             
-            // An existing file with the same name is deleted first, because AppendAllText would
-            // otherwise add to its old contents.
-            if (File.Exists(filePath)) File.Delete(filePath);
-
             string data = "Net Rate[Hz]";
 
             foreach (var iter in rateHzBuffer)
@@ -402,6 +398,9 @@ namespace AuroraPLC.Views
 
             try
             {
+                // An existing file with the same name is deleted first, because AppendAllText would
+                // otherwise add to its old contents.
+                if (File.Exists(filePath)) File.Delete(filePath);
                 File.AppendAllText(filePath, data);
 
                 MessageUtil.ShowSaveSuccessDialog();
@@ -409,7 +408,7 @@ namespace AuroraPLC.Views
             }
             catch (Exception ex)
             {
-                Log.E($"Save is failed: {ex.Message}", "SaveAsCSV");
+                MessageUtil.ShowErrorToast($"Save is failed: {ex.Message}", Log);
             }            
         }
     }
